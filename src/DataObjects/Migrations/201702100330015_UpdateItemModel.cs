@@ -1,0 +1,18 @@
+namespace LansaLix.Migrations
+{
+    using System;
+    using System.Data.Entity.Migrations;
+    
+    public sealed partial class UpdateItemModel : DbMigration
+    {
+        public override void Up()
+        {
+            AddColumn("dbo.Items", "Date", c => c.DateTime());
+        }
+        
+        public override void Down()
+        {
+            DropColumn("dbo.Items", "Date");
+        }
+    }
+}

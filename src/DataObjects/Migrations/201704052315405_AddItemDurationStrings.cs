@@ -1,0 +1,15 @@
+namespace LansaLix.Migrations
+{
+    using System.Data.Entity.Migrations;
+    
+    public sealed partial class AddItemDurationStrings : DbMigration
+    {
+        public override void Up()
+        {
+        }
+        
+        public override void Down()
+        {
+        }
+    }
+}

@@ -1,0 +1,15 @@
+namespace LansaLix.Migrations
+{
+    using System.Data.Entity.Migrations;
+    
+    public partial class AddWarrantyExpireSettings : DbMigration
+    {
+        public override void Up()
+        {
+        }
+        
+        public override void Down()
+        {
+        }
+    }
+}
