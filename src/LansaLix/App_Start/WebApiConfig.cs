@@ -9,6 +9,7 @@ namespace LansaLix
         {
             config.MapHttpAttributeRoutes();
             config.MessageHandlers.Add(new ApiHandler());
+            config.MessageHandlers.Add(new ZumoAuthHandler());
         }
     }
 }
