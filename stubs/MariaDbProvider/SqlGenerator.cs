@@ -126,10 +126,6 @@ namespace MariaDbProvider
                     return sorted;
                 case DbLimitExpression limit:
                     Select limited = Relation(limit.Argument);
-                    if (limited.Limit != null)
-                    {
-                        limited = Wrap(limited, "Limit", Element(limit));
-                    }
                     limited.Limit = limit.Limit is DbConstantExpression count ? Convert.ToString(count.Value) : Scalar(limit.Limit);
                     return limited;
                 case DbGroupByExpression groupBy when groupBy.Keys.Count == 0:
@@ -139,15 +135,13 @@ namespace MariaDbProvider
                     grouped.Columns = string.Join(", ", groupBy.Aggregates.Select((a, i) => Aggregate(a) + " AS " + Quote(names[i].Name)));
                     grouped.Element = Element(groupBy);
                     return grouped;
-                case DbJoinExpression join when join.ExpressionKind == DbExpressionKind.LeftOuterJoin || join.ExpressionKind == DbExpressionKind.InnerJoin:
+                case DbJoinExpression join when join.ExpressionKind == DbExpressionKind.LeftOuterJoin:
                     var sides = new[] { join.Left, join.Right };
                     return new Select
                     {
                         Columns = string.Join(", ", sides.SelectMany(side => Flatten(Element(side.Expression))
                             .Select(c => Quote(side.VariableName) + "." + Quote(c.Key) + " AS " + Quote(side.VariableName + "." + c.Key)))),
-                        From = JoinSource(join.Left)
-                            + (join.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT OUTER JOIN " : " INNER JOIN ")
-                            + JoinSource(join.Right) + " ON " + Scalar(join.JoinCondition),
+                        From = JoinSource(join.Left) + " LEFT OUTER JOIN " + JoinSource(join.Right) + " ON " + Scalar(join.JoinCondition),
                         Element = Element(join),
                     };
             }
@@ -168,11 +162,8 @@ namespace MariaDbProvider
                 aliases[variable] = select.Alias;
                 return select;
             }
-            return Wrap(select, variable, Element(input));
+            return new Select { From = "(" + select + ") AS " + Quote(variable), Alias = variable, Element = Element(input) };
         }
-
-        private static Select Wrap(Select select, string alias, EdmType element) =>
-            new Select { From = "(" + select + ") AS " + Quote(alias), Alias = alias, Element = element };
 
         private string JoinSource(DbExpressionBinding side) =>
             (side.Expression is DbScanExpression scan ? Quote(Table(scan)) : "(" + Relation(side.Expression) + ")")
@@ -183,8 +174,7 @@ namespace MariaDbProvider
         private string Aggregate(DbAggregate aggregate)
         {
             var function = (DbFunctionAggregate)aggregate;
-            return function.Function.Name.ToUpperInvariant() + "(" + (function.Distinct ? "DISTINCT " : "")
-                + string.Join(", ", function.Arguments.Select(Scalar)) + ")";
+            return function.Function.Name.ToUpperInvariant() + "(" + string.Join(", ", function.Arguments.Select(Scalar)) + ")";
         }
 
         // A projection's columns, named as the flattened columns of its row type.
@@ -195,27 +185,17 @@ namespace MariaDbProvider
                 return row.Arguments.Zip(rowType.Properties, (argument, property) => Projection(argument, prefix + property.Name + "."))
                     .SelectMany(columns => columns);
             }
-            string name = prefix.TrimEnd('.');
-            if (projection.ResultType.EdmType is PrimitiveType)
-            {
-                return new[] { Scalar(projection) + " AS " + Quote(name) };
-            }
-            return Flatten(projection.ResultType.EdmType)
-                .Select(c => Column(projection, c.Key) + " AS " + Quote(name.Length == 0 ? c.Key : name + "." + c.Key));
+            return new[] { Scalar(projection) + " AS " + Quote(prefix.TrimEnd('.')) };
         }
 
         // `Alias`.`Property.Chain` for a chain of property accesses on a variable.
-        private string Column(DbExpression expression, string suffix)
+        private string Column(DbExpression expression)
         {
             var names = new List<string>();
             while (expression is DbPropertyExpression property)
             {
                 names.Insert(0, property.Property.Name);
                 expression = property.Instance;
-            }
-            if (suffix != null)
-            {
-                names.Add(suffix);
             }
             return Quote(Alias(((DbVariableReferenceExpression)expression).VariableName)) + "." + Quote(string.Join(".", names));
         }
@@ -233,9 +213,7 @@ namespace MariaDbProvider
                 case DbParameterReferenceExpression parameter:
                     return "@" + parameter.ParameterName;
                 case DbPropertyExpression property:
-                    return Column(property, null);
-                case DbCastExpression cast:
-                    return Scalar(cast.Argument);
+                    return Column(property);
                 case DbComparisonExpression comparison:
                     return "(" + Scalar(comparison.Left) + " " + Comparisons[comparison.ExpressionKind] + " " + Scalar(comparison.Right) + ")";
                 case DbAndExpression and:
