@@ -26,6 +26,9 @@ namespace LansaLix.Tests
             string stored = (string)Query("SELECT Password FROM Users WHERE Email = @0", email).Single()[0];
             Assert.NotEqual("pa55word", stored);
             Assert.True(Crypto.VerifyHashedPassword(stored, "pa55word"));
+            // A primary user id sent along does not link the new account to that user.
+            var linked = Json("POST", "/api/register", new { email = NewEmail(), password = "secret1", primaryUserID = (int)user["UserId"] });
+            Assert.Equal((int)linked["UserId"], (int)linked["PrimaryUserID"]);
         }
 
         [Fact]
@@ -133,6 +136,13 @@ namespace LansaLix.Tests
             Assert.Equal("Changed", (string)settings["LastName"]);
             Assert.False((bool)settings["NotifyOnWarrantyExpireDay"]);
             Assert.Equal(3, (int)Login(email, "secret1")["user"]["DaysBeforeWarrantyNotice"]);
+            // Another account's email is refused, and both accounts still log in.
+            string taken = NewEmail();
+            Register(taken);
+            var takeIt = new { userID = id, email = taken, firstName = "", lastName = "", password = "" };
+            Assert.Equal(HttpStatusCode.Forbidden, Send("PATCH", "/api/user/UpdateSettings", takeIt, token).StatusCode);
+            Login(taken);
+            Login(email);
         }
 
         [Fact]

@@ -144,7 +144,10 @@ namespace LansaLix.Tests
             Assert.Equal(new object[] { May, true, false }, row);
         }
 
-        private static JToken Upload(string token, int receiptId, int order, Color color)
+        private static JToken Upload(string token, int receiptId, int order, Color color) =>
+            Json("POST", "/api/receipt/" + receiptId, new { base64Representation = Jpeg(color), order }, token);
+
+        private static string Jpeg(Color color)
         {
             using (var bitmap = new Bitmap(16, 12))
             using (var stream = new MemoryStream())
@@ -154,7 +157,7 @@ namespace LansaLix.Tests
                     graphics.Clear(color);
                 }
                 bitmap.Save(stream, ImageFormat.Jpeg);
-                return Json("POST", "/api/receipt/" + receiptId, new { base64Representation = Convert.ToBase64String(stream.ToArray()), order }, token);
+                return Convert.ToBase64String(stream.ToArray());
             }
         }
 
@@ -169,6 +172,9 @@ namespace LansaLix.Tests
 
             string first = (string)Upload(token, receiptId, 1, Color.Red)["FileName"];
             string second = (string)Upload(token, receiptId, 2, Color.Blue)["FileName"];
+            // Bytes that are no picture are refused and leave no row without a file.
+            var notAPicture = new { base64Representation = Convert.ToBase64String(new byte[] { 1, 2, 3 }), order = 3 };
+            Assert.Equal(HttpStatusCode.BadRequest, Send("POST", "/api/receipt/" + receiptId, notAPicture, token).StatusCode);
 
             Assert.Equal(new[] { first + " 1", second + " 2" }, ImageRows(receiptId));
             foreach (string file in new[] { first, second })
@@ -193,6 +199,35 @@ namespace LansaLix.Tests
             Json("DELETE", "/api/receipt/DeleteImage", new { receiptId, fileName = first }, token);
 
             Assert.Equal(new[] { second + " 2" }, ImageRows(receiptId));
+        }
+
+        [Fact]
+        public void AnotherAccountCanNeitherReadNorChangeAReceiptItsItemsOrPhotos()
+        {
+            var (_, token) = NewUser();
+            var (_, other) = NewUser();
+            var receipt = NewReceipt(token, "Hardware", May, new { name = "Drill" });
+            int receiptId = (int)receipt["ReceiptId"], itemId = (int)receipt["Items"][0]["ItemId"];
+            string fileName = (string)Upload(token, receiptId, 1, Color.Red)["FileName"];
+            int othersId = (int)NewReceipt(other, "Other", May)["ReceiptId"];
+
+            foreach (var response in new[]
+            {
+                Send("GET", "/api/receipt/" + receiptId + "/items", token: other),
+                Send("POST", "/api/receipt/" + receiptId, new { base64Representation = Jpeg(Color.Blue), order = 2 }, other),
+                Send("DELETE", "/api/receipt/DeleteImage", new { receiptId, fileName }, other),
+                Send("PUT", "/api/receipt", new { receiptId, storeName = "Taken", date = May, items = new[] { new { itemId, receiptId, name = "Taken" } } }, other),
+                // The other's own receipt naming this receipt's item, or a new item for this receipt.
+                Send("PUT", "/api/receipt", new { receiptId = othersId, storeName = "Other", date = May, items = new[] { new { itemId, receiptId = othersId, name = "Taken" } } }, other),
+                Send("PUT", "/api/receipt", new { receiptId = othersId, storeName = "Other", date = May, items = new[] { new { receiptId, name = "Added" } } }, other),
+                Send("DELETE", "/api/receipt", new { receiptId }, other),
+            })
+            {
+                Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+            }
+            Assert.Equal("Hardware", Query("SELECT StoreName FROM Receipts WHERE ReceiptId = @0", receiptId).Single()[0]);
+            Assert.Equal(new[] { "Drill" }, ItemNames(receiptId));
+            Assert.Equal(new[] { fileName + " 1" }, ImageRows(receiptId));
         }
     }
 }

@@ -40,6 +40,8 @@ namespace LansaLix.Tests
             Assert.Equal(primaryId, (int)login["user"]["PrimaryUserID"]);
             var receipts = Json("GET", "/api/user/" + shared.id + "/receipts", token: (string)login["authenticationToken"]);
             Assert.Equal("Primary's store", (string)receipts.Single()["StoreName"]);
+            var items = Json("GET", "/api/receipt/" + receipts.Single()["ReceiptId"] + "/items", token: (string)login["authenticationToken"]);
+            Assert.Equal("Lamp", (string)items.Single()["name"]);
         }
 
         [Fact]

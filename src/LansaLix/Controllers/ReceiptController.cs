@@ -48,6 +48,11 @@ namespace LansaLix.Controllers
         [Route("{receiptId:int}")]
         public IHttpActionResult NewReceiptImage(int receiptId, [FromBody] ImageData imageData)
         {
+            if (!IsOwnReceipt(receiptId))
+            {
+                return Unauthorized();
+            }
+
             Receipt receipt = db.Receipts.Find(receiptId);
             string fileName = Guid.NewGuid().ToString();
             byte[] imageBytes = Convert.FromBase64String(imageData.Base64Representation);
@@ -64,6 +69,7 @@ namespace LansaLix.Controllers
             }
             catch
             {
+                return BadRequest();
             }
 
             Image img = new Image();
@@ -82,6 +88,11 @@ namespace LansaLix.Controllers
         [Route("DeleteImage")]
         public async Task<IHttpActionResult> DeleteReceiptImage([FromBody] Image image)
         {
+            if (!IsOwnReceipt(image.ReceiptId))
+            {
+                return Unauthorized();
+            }
+
             Image dbImage = db.Images.Find(image.ReceiptId, image.FileName);
             db.Images.Remove(dbImage);
             await db.SaveChangesAsync();
@@ -93,6 +104,11 @@ namespace LansaLix.Controllers
         [Route("{receiptId:int}/items")]
         public IHttpActionResult GetItems(int receiptId)
         {
+            if (!IsOwnReceipt(receiptId))
+            {
+                return Unauthorized();
+            }
+
             return Ok(db.Items.Where(item => item.ReceiptId == receiptId).Select(item => new { itemId = item.ItemId, name = item.Name, receiptId = item.ReceiptId }));
         }
 
@@ -122,6 +138,13 @@ namespace LansaLix.Controllers
             var deletedItems = q.Where(dbItem =>
                body.Items.Where(item => dbItem.ItemId == item.ItemId)
                 .FirstOrDefault() == null);
+
+            // Only the user's own receipt and its own items may be changed
+            if (!IsOwnReceipt(body.ReceiptId) || body.Items.Any(item => item.ReceiptId != body.ReceiptId)
+                || updatedItems.Any(item => !q.Any(dbItem => dbItem.ItemId == item.ItemId)))
+            {
+                throw new HttpResponseException(HttpStatusCode.Unauthorized);
+            }
 
             // Add new items to the context
             foreach (Item item in newItems)
@@ -158,6 +181,11 @@ namespace LansaLix.Controllers
         [Route("")]
         public async Task<Receipt> DeleteReceipt([FromBody]Receipt body)
         {
+            if (!IsOwnReceipt(body.ReceiptId))
+            {
+                throw new HttpResponseException(HttpStatusCode.Unauthorized);
+            }
+
             var dbReceipt = db.Receipts.Find(body.ReceiptId);
             db.Receipts.Remove(dbReceipt);
             await db.SaveChangesAsync();
@@ -167,6 +195,12 @@ namespace LansaLix.Controllers
         private bool DoesReceiptExist(int id)
         {
             return db.Receipts.Where(r => r.ReceiptId == id).Count() > 0;
+        }
+
+        private bool IsOwnReceipt(int id)
+        {
+            int? userID = GetPrimaryUserID();
+            return db.Receipts.Where(r => r.ReceiptId == id && r.UserID == userID).Count() > 0;
         }
 
         private int? GetPrimaryUserID()

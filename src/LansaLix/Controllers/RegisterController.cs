@@ -49,7 +49,7 @@ namespace LansaLix.Controllers
             User result = db.Users.Add(user);
             db.SaveChanges();
 
-            result.PrimaryUserID = result.PrimaryUserID != 0 ? result.PrimaryUserID : result.UserID;
+            result.PrimaryUserID = result.UserID;
             db.Users.Attach(result);
             db.Entry(result).State = EntityState.Modified;
             db.SaveChanges();

@@ -259,6 +259,10 @@ namespace LansaLix.Controllers
             }
 
             User currentUser = db.Users.Find(user.UserID);
+            if (!user.Email.Equals(currentUser.Email, StringComparison.InvariantCultureIgnoreCase) && DoesEmailExist(user.Email))
+            {
+                return StatusCode(HttpStatusCode.Forbidden);
+            }
 		    
             
             currentUser.Email = (user.Email.Count() > 0) ? user.Email : currentUser.Email;
