@@ -3,7 +3,7 @@ namespace LansaLix.Migrations
     using System;
     using System.Data.Entity.Migrations;
     
-    public sealed partial class CreateLogModel : DbMigration
+    public partial class CreateLogModel : DbMigration
     {
         public override void Up()
         {

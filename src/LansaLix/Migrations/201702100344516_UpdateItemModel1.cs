@@ -3,7 +3,7 @@ namespace LansaLix.Migrations
     using System;
     using System.Data.Entity.Migrations;
     
-    public sealed partial class UpdateItemModel1 : DbMigration
+    public partial class UpdateItemModel1 : DbMigration
     {
         public override void Up()
         {

@@ -3,7 +3,7 @@ namespace LansaLix.Migrations
     using System;
     using System.Data.Entity.Migrations;
     
-    public sealed partial class AddSharedUserTable : DbMigration
+    public partial class AddSharedUserTable : DbMigration
     {
         public override void Up()
         {

@@ -3,7 +3,7 @@ namespace LansaLix.Migrations
     using System;
     using System.Data.Entity.Migrations;
     
-    public sealed partial class UpdateSharedTable : DbMigration
+    public partial class UpdateSharedTable : DbMigration
     {
         public override void Up()
         {

@@ -3,7 +3,7 @@ namespace LansaLix.Migrations
     using System;
     using System.Data.Entity.Migrations;
     
-    public sealed partial class UpdateUserModel1 : DbMigration
+    public partial class UpdateUserModel1 : DbMigration
     {
         public override void Up()
         {

@@ -2,7 +2,7 @@ namespace LansaLix.Migrations
 {
     using System.Data.Entity.Migrations;
     
-    public sealed partial class AddItemDurationStrings : DbMigration
+    public partial class AddItemDurationStrings : DbMigration
     {
         public override void Up()
         {

@@ -2,7 +2,7 @@ namespace LansaLix.Migrations
 {
     using System.Data.Entity.Migrations;
     
-    public sealed partial class UpdateUserModel2 : DbMigration
+    public partial class UpdateUserModel2 : DbMigration
     {
         public override void Up()
         {

@@ -3,7 +3,7 @@ namespace LansaLix.Migrations
     using System.Data.Entity.Migrations;
     using System.Data.SqlClient;
 
-    public sealed partial class readdintid : DbMigration
+    public partial class readdintid : DbMigration
     {
         public override void Up()
         {

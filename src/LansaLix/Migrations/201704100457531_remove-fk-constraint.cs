@@ -2,7 +2,7 @@ namespace LansaLix.Migrations
 {
     using System.Data.Entity.Migrations;
     
-    public sealed partial class removefkconstraint : DbMigration
+    public partial class removefkconstraint : DbMigration
     {
         public override void Up()
         {

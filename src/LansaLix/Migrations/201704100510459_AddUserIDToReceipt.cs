@@ -2,7 +2,7 @@ namespace LansaLix.Migrations
 {
     using System.Data.Entity.Migrations;
     
-    public sealed partial class AddUserIDToReceipt : DbMigration
+    public partial class AddUserIDToReceipt : DbMigration
     {
         public override void Up()
         {
