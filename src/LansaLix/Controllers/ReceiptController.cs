@@ -126,7 +126,7 @@ namespace LansaLix.Controllers
             body.UserID = (int)userID;
 
             // Find existing receipt's items 
-            var q = db.Receipts.Find(body.ReceiptId).Items;
+            var existingItems = db.Receipts.Find(body.ReceiptId).Items;
 
             // Find new items
             var newItems = body.Items.Where(item => item.ItemId == default(int));
@@ -135,13 +135,13 @@ namespace LansaLix.Controllers
             var updatedItems = body.Items.Where(item => item.ItemId != default(int));
 
             // Find deleted items
-            var deletedItems = q.Where(dbItem =>
+            var deletedItems = existingItems.Where(dbItem =>
                body.Items.Where(item => dbItem.ItemId == item.ItemId)
                 .FirstOrDefault() == null);
 
             // Only the user's own receipt and its own items may be changed
             if (!IsOwnReceipt(body.ReceiptId) || body.Items.Any(item => item.ReceiptId != body.ReceiptId)
-                || updatedItems.Any(item => !q.Any(dbItem => dbItem.ItemId == item.ItemId)))
+                || updatedItems.Any(item => !existingItems.Any(dbItem => dbItem.ItemId == item.ItemId)))
             {
                 throw new HttpResponseException(HttpStatusCode.Unauthorized);
             }

@@ -338,10 +338,10 @@ namespace LansaLix.Controllers
             db.SharedUserPermissions.Remove(sharedUser);
             
             // Set the sharedUsers primaryId to themselves.
-            User thisUsers = db.Users.Find(permission.SharedUserID);
-            thisUsers.PrimaryUserID = thisUsers.UserID;
-            db.Users.Attach(thisUsers);
-            db.Entry(thisUsers).State = System.Data.Entity.EntityState.Modified;
+            User sharedUserAccount = db.Users.Find(permission.SharedUserID);
+            sharedUserAccount.PrimaryUserID = sharedUserAccount.UserID;
+            db.Users.Attach(sharedUserAccount);
+            db.Entry(sharedUserAccount).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
 			return Ok(sharedUser);
 		}
