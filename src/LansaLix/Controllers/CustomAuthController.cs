@@ -93,10 +93,9 @@ namespace LansaLix.Controllers
             });
 
             // Create the signing credentials to sign the token.
-            var key = signingKey;
             var signingCredentials = new SigningCredentials(
-                    new SymmetricSecurityKey(System.Text.Encoding.Default.GetBytes(key)),
-                     "http://www.w3.org/2001/04/xmldsig-more#hmac-sha256");
+                    new SymmetricSecurityKey(Encoding.Default.GetBytes(signingKey)),
+                     SecurityAlgorithms.HmacSha256Signature);
             string tokenString = string.Empty;
 
             try

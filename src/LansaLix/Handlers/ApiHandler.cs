@@ -66,12 +66,10 @@ namespace LansaLix.Handlers
 
         private APILogRecord GetRecordFromRequest(HttpRequestMessage request)
         {
-            var route = request.GetRouteData();
-            var record = new APILogRecord
+            return new APILogRecord
             {
                 RequestURL = request.RequestUri.ToString()
             };
-            return record; 
         }
     }
 }
